@@ -38,12 +38,11 @@ public class FadeManager
 			if (loadIn.color.a <= 0.01f)
 			{
 				beginLoadIn = false;
-				Object.Destroy(fadeInstance);
+				Object.Destroy(loadIn.transform.root.gameObject); //Its own overlay, when a fade-out has begun since
 			}
 			else
 			{
-				fadeColour.a -= 1.0f/fadeTime * Time.fixedDeltaTime;
-				loadIn.color = fadeColour;
+				loadIn.color = new Color(0f, 0f, 0f, loadIn.color.a - 1.0f/fadeTime * Time.fixedDeltaTime); //Not the fade-out's colour
 			}
 		}
 		

@@ -254,7 +254,7 @@ public class MatchManager : NetworkManager
 				serverChecklist.SetNames(counter,dataSplit[0],dataSplit[1]);
 				
 				
-				serverList.Add(dataSplit[0],bcr.serverAddress.Substring(7));
+				serverList[dataSplit[0]] = bcr.serverAddress.Substring(7);
 				counter++;
 			}
 			
@@ -389,6 +389,10 @@ public class MatchManager : NetworkManager
 		NetworkManager.singleton.onlineScene = mapText.text;
 		NetworkManager.singleton.StartHost();
 
+		if (disc.isClient)
+		{
+			disc.StopBroadcast();
+		}
 		disc.Initialize();
 		disc.StartAsServer();
 	}

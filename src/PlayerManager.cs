@@ -13,7 +13,7 @@ public class PlayerManager : NetworkBehaviour {
 	[SyncVar] public int playerKills;
 	[SyncVar] public int playerDeaths;
 
-	private int respawnCounter;
+	[SyncVar] private int respawnCounter;
 	[SerializeField] private GameObject[] playerMesh;
 	[SerializeField] private Behaviour[] deathDisableAttributes;
 	private CharacterController contr;
@@ -102,8 +102,8 @@ public class PlayerManager : NetworkBehaviour {
 		if (playerHealth <= 0) return; //Ignore bullets if player health is already 0
 		playerHealth -= ammount;
 		if (playerHealth <= 0) {
-			CmdAddDeath();
-			GameManager.GetPlayer(playerShot).CmdAddKill();
+			playerDeaths++; //On the server already, where a command can't be sent
+			GameManager.GetPlayer(playerShot).playerKills++;
 			//Kills./Deaths, manage if die, manage respawning
 			RpcDie();
 			StartCoroutine(RespawnDelay());
@@ -131,21 +131,16 @@ public class PlayerManager : NetworkBehaviour {
 	private void RpcDie () {
 		if (isLocalPlayer) {
 			EnableLocalPlayerAttributes(false);
+			respawnText.enabled = true;
 		}
 		EnableLocalRemotePlayer(false); //Player no longer visible
 	}
 
-	private IEnumerator RespawnDelay() {
-		if (isLocalPlayer) {
-			respawnCounter = respawnDelay;
-			respawnText.enabled = true;
-		}
+	private IEnumerator RespawnDelay() { //On the server: the counter reaches the client as a SyncVar
+		respawnCounter = respawnDelay;
 		for (int i = 0; i < respawnDelay; i++) {
 			yield return new WaitForSeconds(1);
 			respawnCounter--;
-		}
-		if (isLocalPlayer) {
-			respawnText.enabled = false;
 		}
 		RpcRevive();
 	}
@@ -154,6 +149,7 @@ public class PlayerManager : NetworkBehaviour {
 	private void RpcRevive() {
 		if (isLocalPlayer) {
 			CmdRestoreHealth();
+			respawnText.enabled = false;
 			EnableLocalPlayerAttributes(true);
 			transform.root.position = spawnPoints[Random.Range(0, spawnPoints.Length)].transform.position; //Respawn on random player spawn point
 		}

@@ -71,8 +71,9 @@ public class PlayerMovement : NetworkBehaviour {
 		currentZPosition = Mathf.SmoothDamp(currentZPosition, vertAxis * moveSpeed, ref zPositionV, moveSmoothTime * Time.deltaTime); //Smooth Movement
 		currentMovement = new Vector3(currentXPosition, currentMovement.y, currentZPosition);
 		
+		if (contr.isGrounded) currentMovement.y = 0f; //No falling speed builds up on the ground
 		if (jumpInput && contr.isGrounded) currentMovement.y = jumpHeight; //Jump
-		currentMovement -= new Vector3(0f, gravity, 0f); //"Artificial" gravity
+		currentMovement -= new Vector3(0f, gravity * Time.deltaTime / Time.fixedDeltaTime, 0f); //"Artificial" gravity, the same per second at any frame rate
 		currentMovement = transform.rotation * currentMovement; //Update movement based on player's rotation
 		contr.Move(currentMovement * Time.deltaTime); //Move controller
 	}

@@ -179,6 +179,22 @@ public class GameTests
 	}
 
 	[Fact]
+	public void GamesOfOneNameAreListedAndJoined()
+	{
+		Lobby();
+		Click("RefreshButton");
+		byte[] data = System.Text.Encoding.Unicode.GetBytes("Arena/Forest");
+		foreach (string from in new[] { "127.0.0.1:5000", "127.0.0.1:5001" })
+			Match.GetComponent<NetworkDiscovery>().broadcastsReceived[from] = new NetworkBroadcastResult { serverAddress = "::ffff:127.0.0.1", broadcastData = data };
+		Engine.Frame();
+		Find<Toggle>("item_1").isOn = true;
+		Engine.Frame();
+		Click("JoinButton");
+		Frames(0.4f);
+		Assert.Equal("Forest", Engine.scene);
+	}
+
+	[Fact]
 	public void PauseFreesTheCursorAndStopsMovement()
 	{
 		PlayerManager player = Host();
@@ -259,6 +275,9 @@ public class GameTests
 		Frames(2);
 		Assert.True(contr.isGrounded);
 		Assert.Equal(ground, player.transform.position.y, 2);
+		player.transform.position += new Vector3(0, 3, 0); // off a ledge after standing
+		Engine.Frame();
+		Assert.True(player.transform.position.y > ground + 2.9f);
 		Input.Set("Crouch", 1);
 		Engine.Frame();
 		Assert.Equal(5.5f, contr.height);
