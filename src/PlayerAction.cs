@@ -33,7 +33,7 @@ public class PlayerAction : NetworkBehaviour
 		return distances;
  	}
  
-	RaycastHit[] CSorttList(RaycastHit[] targets) 
+	RaycastHit[] SortByDistance(RaycastHit[] targets) 
 	{
 		int[] distances = TargetToDistance(targets);
 		int[] count = new int[Mathf.Max(distances) + 1];
@@ -64,7 +64,7 @@ public class PlayerAction : NetworkBehaviour
 	{
 		RaycastHit[] targets = Physics.RaycastAll(RayCastSpawn.transform.position, RayCastSpawn.transform.forward, Mathf.Infinity, mask);
 
-		targets = CSorttList(targets);
+		targets = SortByDistance(targets);
 		
 		for (int i = 0; i < targets.Length; i ++)
 		{

@@ -372,7 +372,7 @@ public class GameTests
 		PlayerAction action = Host().GetComponent<PlayerAction>();
 		Vector3 from = action.transform.FindChild("Camera").position;
 		RaycastHit[] hits = new[] { 9f, 2f, 5f }.Select(d => new RaycastHit { point = from + new Vector3(0, 0, d) }).ToArray();
-		RaycastHit[] sorted = (RaycastHit[])Call(action, "CSorttList", (object)hits);
+		RaycastHit[] sorted = (RaycastHit[])Call(action, "SortByDistance", (object)hits);
 		Assert.Equal(new[] { 2f, 5f, 9f }, sorted.Select(h => h.point.z - from.z));
 	}
 
