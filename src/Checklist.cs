@@ -28,7 +28,7 @@ public class Checklist : MonoBehaviour
 		items = new Toggle[count];
 		for (int i = 0; i < items.Length; i++)
 		{
-			items[i] = Instantiate(template) as Toggle;
+			items[i] = Instantiate(template);
 			items[i].transform.SetParent(transform);
 			items[i].transform.localScale = Vector3.one;
 			items[i].name = "item_" + i;

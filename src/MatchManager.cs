@@ -98,7 +98,7 @@ public class MatchManager : NetworkManager
 	
 	void SetupMenuUI()
 	{
-		multiUIInstance = ((GameObject)Object.Instantiate(multiUI));
+		multiUIInstance = Object.Instantiate(multiUI);
 		multiUIInstance.name = multiUI.name;
 		
 		if(multiUIInstance)
@@ -145,7 +145,7 @@ public class MatchManager : NetworkManager
 	
 	void SetupPlayerUI()
 	{
-		playerUIInstance = ((GameObject)Object.Instantiate(playerUI));
+		playerUIInstance = Object.Instantiate(playerUI);
 		playerUIInstance.name = playerUI.name;
 		
 		if(playerUIInstance)
